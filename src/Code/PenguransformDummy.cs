@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Dummy-class holding a reference to a Penguin-Prefab.
+/// </summary>
+
+public class PenguransformDummy : MonoBehaviour {
+    public GameObject penguPrefab;
+
+}
