@@ -83,7 +83,6 @@ public static class Host
 			case "pause": Engine.Broadcast("OnApplicationPause", true); break;
 			case "quit": Engine.Broadcast("OnApplicationQuit", null); return false;
 		}
-		Engine.Frame();
 		return !Engine.quitRequested;
 	}
 

@@ -162,7 +162,11 @@ public class UIScrollList : MonoBehaviour
 
 	public void ClearList(bool destroy)
 	{
-		foreach (UIListItem item in items) if (destroy) Destroy(item.gameObject);
+		foreach (UIListItem item in items)
+		{
+			item.gameObject.SetActiveRecursively(false);
+			if (destroy) Destroy(item.gameObject);
+		}
 		items.Clear();
 		selected = null;
 	}

@@ -22,7 +22,13 @@ namespace UnityEngineInternal
 		public static int frameCount;
 		public static bool quitRequested;
 		public static TextWriter log = Console.Out;
-		public static readonly List<string> loadedScenes = new List<string>();
+		static List<KeyValuePair<string, GameObject[]>> sceneRoots = new List<KeyValuePair<string, GameObject[]>>();
+
+		// the scenes that still have objects
+		public static List<string> loadedScenes
+		{
+			get { return sceneRoots.FindAll(s => Array.Exists(s.Value, go => go)).ConvertAll(s => s.Key); }
+		}
 
 		public static void RegisterScene(string name, Action builder) { scenes[name] = builder; }
 		public static void RegisterResource(string path, Object asset) { resources[path] = asset; }
@@ -40,7 +46,7 @@ namespace UnityEngineInternal
 		public static void Reset()
 		{
 			objects.Clear(); coroutines.Clear(); destroys.Clear(); scenes.Clear(); loads.Clear();
-			resources.Clear(); loadedScenes.Clear(); frameCount = 0; quitRequested = false;
+			resources.Clear(); sceneRoots.Clear(); frameCount = 0; quitRequested = false;
 			Time.Reset(); Input.acceleration = Input.mousePosition = Vector3.zero; Input.mouseButton = false;
 			iPhoneSettings.internetReachability = iPhoneNetworkReachability.ReachableViaWiFiNetwork;
 			PlayerPrefs.Open(null);
@@ -177,15 +183,14 @@ namespace UnityEngineInternal
 			if (obj.destroyed) return;
 			obj.destroyed = true;
 			GameObject go = obj as GameObject;
-			Component c = obj as Component;
-			if (go != null)
+			if ((object)go != null)
 			{
 				foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
 				foreach (Component comp in go.components) comp.destroyed = true;
 				if (go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
 				objects.Remove(go);
 			}
-			else if (c != null) c.gameObject.components.Remove(c);
+			else ((Component)obj).gameObject.components.Remove((Component)obj);
 		}
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)
@@ -259,14 +264,14 @@ namespace UnityEngineInternal
 			{
 				foreach (GameObject go in objects.ToArray())
 					if (go.transform.parent == null && !go.keep) DestroyNow(go);
-				loadedScenes.Clear();
 			}
 			int first = objects.Count;
 			building++;
 			try { scenes[name](); }
 			finally { building--; }
-			loadedScenes.Add(name);
-			foreach (GameObject go in objects.GetRange(first, objects.Count - first)) AwakeObject(go);
+			List<GameObject> built = objects.GetRange(first, objects.Count - first);
+			sceneRoots.Add(new KeyValuePair<string, GameObject[]>(name, built.FindAll(go => go.transform.parent == null).ToArray()));
+			foreach (GameObject go in built) AwakeObject(go);
 		}
 	}
 }

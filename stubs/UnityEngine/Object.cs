@@ -196,7 +196,7 @@ namespace UnityEngine
 			set
 			{
 				Vector3 pos = position; Quaternion rot = rotation;
-				if (_parent != null) _parent.children.Remove(this);
+				if ((object)_parent != null) _parent.children.Remove(this);
 				_parent = value;
 				if (value != null) value.children.Add(this);
 				position = pos; rotation = rot;
@@ -206,13 +206,13 @@ namespace UnityEngine
 
 		public Vector3 position
 		{
-			get { return _parent == null ? localPosition : _parent.position + _parent.rotation * localPosition; }
-			set { localPosition = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * (value - _parent.position); }
+			get { return (object)_parent == null ? localPosition : _parent.position + _parent.rotation * localPosition; }
+			set { localPosition = (object)_parent == null ? value : Quaternion.Inverse(_parent.rotation) * (value - _parent.position); }
 		}
 		public Quaternion rotation
 		{
-			get { return _parent == null ? localRotation : _parent.rotation * localRotation; }
-			set { localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
+			get { return (object)_parent == null ? localRotation : _parent.rotation * localRotation; }
+			set { localRotation = (object)_parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
 		}
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
