@@ -45,9 +45,10 @@ namespace UnityEngineInternal
 		// forgets every object, coroutine, scene and setting, for a new run in the same process
 		public static void Reset()
 		{
+			foreach (GameObject go in objects.ToArray()) DestroyNow(go);	// the old run's objects == null (singletons look again)
 			objects.Clear(); coroutines.Clear(); destroys.Clear(); scenes.Clear(); loads.Clear();
 			resources.Clear(); sceneRoots.Clear(); frameCount = 0; quitRequested = false;
-			Time.Reset(); Input.acceleration = Input.mousePosition = Vector3.zero; Input.mouseButton = false;
+			Time.Reset(); UnityEngine.Random.seed = 0; Input.acceleration = Input.mousePosition = Vector3.zero; Input.mouseButton = false;
 			iPhoneSettings.internetReachability = iPhoneNetworkReachability.ReachableViaWiFiNetwork;
 			PlayerPrefs.Open(null);
 		}

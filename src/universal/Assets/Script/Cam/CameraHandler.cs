@@ -72,13 +72,13 @@ public class CameraHandler : MonoBehaviour {
 		if (tmpVec3.x > camPosMax.x) { 
 			invec.x = camPosMax.x - transform.parent.position.x; 
 		} else if (tmpVec3.x < camPosMin.x) { 
-			invec.x = transform.parent.position.x - camPosMin.x * Mathf.Sign(transform.parent.position.x); 
+			invec.x = camPosMin.x - transform.parent.position.x; 
 		}
 		
 		if (tmpVec3.z > camPosMax.z) {
 			invec.z = camPosMax.z - transform.parent.position.z;
 		} else if (tmpVec3.z < camPosMin.z) {
-			invec.z = transform.parent.position.z * Mathf.Sign(transform.parent.position.z) - camPosMin.z;
+			invec.z = camPosMin.z - transform.parent.position.z;
 		}
 	}
 
