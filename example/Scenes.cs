@@ -156,7 +156,7 @@ public static class Scenes
 
 		lc.loadingPanel = Panel<UIInteractivePanel>(ui, "LoadingPanel", false);
 		Text(lc.loadingPanel.transform, "Loading").Text = "Loading...";
-		lc.warningPopup = Panel<UIBistateInteractivePanel>(ui, "WarningPopup", true);
+		lc.warningPopup = Panel<UIBistateInteractivePanel>(pm.transform, "WarningPopup", true);	// in the manager: a BringIn dismisses it
 		lc.warningOkButton = Button<UIButton>(lc.warningPopup.transform, lc, "OnNewGameOk");
 		lc.warningCancelButton = Button<UIButton>(lc.warningPopup.transform, lc, "OnOnlineAcceptCancel");
 

@@ -165,6 +165,7 @@ public class UIScrollList : MonoBehaviour
 		foreach (UIListItem item in items)
 		{
 			item.gameObject.SetActiveRecursively(false);
+			item.transform.parent = null;	// out of the list at once: showing the list does not bring it back
 			if (destroy) Destroy(item.gameObject);
 		}
 		items.Clear();
