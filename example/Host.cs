@@ -34,7 +34,11 @@ public static class Host
 
 	static bool Shown(GameObject go)
 	{
-		for (Transform t = go.transform; t != null; t = t.parent) if (!t.gameObject.active) return false;
+		for (Transform t = go.transform; t != null; t = t.parent)
+		{
+			UIPanelBase panel = t.GetComponent<UIPanelBase>();
+			if (!t.gameObject.active || (panel != null && !panel.shown)) return false;
+		}
 		return true;
 	}
 

@@ -11,16 +11,15 @@ public class UIPanelBase : MonoBehaviour
 {
 	public delegate void TransitionCompleteDelegate(UIPanelBase panel, EZTransition transition);
 	TransitionCompleteDelegate tempDelegate;
+	public bool shown = true;	// the panel's tree is on screen (what the game switches off in it stays off)
 
 	public void SetTempTransitionDelegate(TransitionCompleteDelegate del) { tempDelegate = del; }
 	public void Reveal() { Show(true); }
 	public void Hide() { Show(false); }
 
-	// shows or hides the panel's tree; a manager inside it keeps only its own current panel shown
 	void Show(bool show)
 	{
-		foreach (Transform child in transform) child.gameObject.SetActiveRecursively(show);
-		if (show) foreach (UIPanelManager manager in GetComponentsInChildren<UIPanelManager>()) manager.BringIn(manager.CurrentPanel);
+		shown = show;
 		TransitionCompleteDelegate del = tempDelegate;
 		tempDelegate = null;
 		if (del != null) del(this, new EZTransition());
@@ -39,13 +38,10 @@ public class UIBistateInteractivePanel : UIInteractivePanel { }
 public class UIPanelManager : MonoBehaviour
 {
 	public UIPanelBase initialPanel;
-	UIPanelBase current;
-	public UIPanelBase CurrentPanel { get { return current ?? initialPanel; } }
 
 	// shows the panel and hides the manager's other panels (its children's)
 	public void BringIn(UIPanelBase panel)
 	{
-		current = panel;
 		foreach (Transform child in transform)
 		{
 			UIPanelBase other = child.GetComponent<UIPanelBase>();
