@@ -41,14 +41,12 @@ namespace UnityEngine
 		public void AddForce(Vector3 force, ForceMode mode) { velocity += mode == ForceMode.VelocityChange ? force : force * Time.fixedDeltaTime; }
 		public void Sleep() { sleeping = true; }
 		public void WakeUp() { sleeping = false; }
-		public bool IsSleeping() { return sleeping; }
 	}
 
 	public class Collision
 	{
 		public Collider collider;
 		public GameObject gameObject { get { return collider.gameObject; } }
-		public Transform transform { get { return collider.transform; } }
 	}
 
 	public struct RaycastHit
@@ -57,7 +55,6 @@ namespace UnityEngine
 		public float distance;
 		public Collider collider;
 		public Vector2 textureCoord;
-		public Transform transform { get { return collider.transform; } }
 	}
 
 	public static class LayerMask
@@ -149,7 +146,7 @@ namespace UnityEngine
 
 	public class Camera : Behaviour
 	{
-		public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, orthographicSize = 100f;
+		public float fieldOfView = 60f, farClipPlane = 1000f, orthographicSize = 100f;
 		public bool orthographic;
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 
@@ -209,7 +206,6 @@ namespace UnityEngine
 		int Index(int x, int y) { return Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1); }
 		public Color GetPixel(int x, int y) { return pixels[Index(x, y)]; }
 		public void SetPixel(int x, int y, Color color) { pixels[Index(x, y)] = color; }
-		public void Apply() { }
 	}
 
 	public class Material : Object
@@ -252,7 +248,6 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip, lastOneShot;
-		public float volume = 1f;
 		public bool isPlaying;
 		public void Play() { isPlaying = clip != null; }
 		public void Pause() { isPlaying = false; }
