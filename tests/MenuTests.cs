@@ -175,10 +175,14 @@ public class MenuTests
 		Assert.DoesNotContain("Tux", Go("press OnHighScoresPressed"));
 		Assert.Contains(": Bob\n", Go("press OnBackFromScoreListPressed", "press OnOpenProfileListPressed"));
 
-		Assert.Contains("field: Penguin Friend\n", Go("press OnBackFromScoreListPressed", "type DeleteAllStats", "press OnContinueGamePressed"));
+		Go("press OnBackFromScoreListPressed", "type Bob", "press OnContinueGamePressed");
+		Launch().OnAccessAllPressed();
+		Assert.Contains("field: Penguin Friend\n", Go("press OnBackFromLevelSelectPressed", "type DeleteAllStats", "press OnContinueGamePressed"));
 		string screen = Go("press OnOpenProfileListPressed");
-		Assert.Contains("item 0: Penguin Friend\n", screen);
+		Assert.Contains("item 0: Bob\n", screen);
 		Assert.DoesNotContain("item 1", screen);
+		Assert.Contains("item 2: Long Walk (disabled)", Go("press OnBackFromScoreListPressed", "type Bob", "press OnContinueGamePressed"));
+		Go("press OnBackFromLevelSelectPressed");
 
 		Assert.Contains("field: Penguin Friend\n", Go("press OnBackFromScoreListPressed", "type DeleteLocalScores", "press OnContinueGamePressed"));
 		Assert.Contains("item 1:        2 Tux\n", Go("press OnHighScoresPressed"));

@@ -121,5 +121,13 @@ public class ScoreTests
         LevelResult r = back.GetLevelResult(1);
         Assert.Equal(new object[] { 500, 80.5f, 2, 0, 1 }, new object[] { r.levelScore, r.solveTime, r.penguinsSurvived, r.specialsCollected, r.timesSolved });
         Assert.Equal(1000, back.GetLevelResult(0).levelScore);
+
+        var pen = new GameScore(pack);
+        pen.playerName = "Pen";
+        pen.AddResult(0, 700, 40f, 2, 0, true);
+        pen.PutStats();
+        Assert.Equal(700, new GameScore(pack).localCurrent.GetLevelResult(0).levelScore);
+        pen.playerName = GameScore.DefaultName;
+        Assert.Equal(500, pen.localCurrent.GetLevelResult(1).levelScore);
     }
 }

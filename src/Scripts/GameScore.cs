@@ -234,6 +234,7 @@ public class GameScore
                     break;
                 case ResetAllStatsName:
                     EraseStats();
+                    ResetStats();
                     PutStats();
                     RemoveFromScores(_scoresLocal, localCurrent.playerName);
                     value = DefaultName;
@@ -593,7 +594,7 @@ public class GameScore
 
     public void PutLevelResults(ScoreEntry entry)
     {
-        string findstr = "name=\"" + entry.playerName;
+        string findstr = "name=\"" + entry.playerName + "\"";
 
         string localRs = PlayerPrefs.GetString(prefsKeyLocalResults);
         string savestr = string.Empty;
