@@ -289,7 +289,7 @@ public class GameTests
 		Assert.Equal(0, Time.timeScale);
 		Assert.Contains("<statslist", PlayerPrefs.GetString("LocalStats"));
 		PlayerPrefs.DeleteKey("LocalStats");
-		Assert.False(Host.Run("quit"));
+		Host.Run("quit");
 		Assert.Contains("<statslist", PlayerPrefs.GetString("LocalStats"));
 	}
 

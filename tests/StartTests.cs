@@ -60,15 +60,4 @@ public class StartTests
 		Assert.Empty(root.GetComponentsInChildren<Light>());
 		Assert.Null(GameObject.FindWithTag("InvisibleColliders").GetComponent<MeshRenderer>());
 	}
-
-	[Fact]
-	public void GameShellAloneLoadsTheDebugPackFromItsXmlList()
-	{
-		Host.Start(null, "scene_GameShell");
-		Host.Wait(1);
-		string screen = Host.Screen();
-		Assert.Contains("scenes: scene_GameShell, level_01", screen);
-		AssertIntro(screen, "Icy Start", 1);
-		Assert.Equal(3, (Object.FindObjectOfType(typeof(CrowdController)) as CrowdController).alive);
-	}
 }

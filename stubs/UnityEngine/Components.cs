@@ -9,7 +9,7 @@ namespace UnityEngine
 {
 	public class Collider : Component
 	{
-		public bool isTrigger, enabled = true;
+		public bool isTrigger;
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 	}
 
@@ -28,7 +28,7 @@ namespace UnityEngine
 		}
 	}
 
-	public enum ForceMode { Force, VelocityChange }
+	public enum ForceMode { VelocityChange }
 
 	public class Rigidbody : Component
 	{
@@ -38,7 +38,7 @@ namespace UnityEngine
 		internal Vector3 lastPosition;
 		internal bool placed;
 		internal override void OnCopied() { placed = false; }
-		public void AddForce(Vector3 force, ForceMode mode) { velocity += mode == ForceMode.VelocityChange ? force : force * Time.fixedDeltaTime; }
+		public void AddForce(Vector3 force, ForceMode mode) { velocity += force; }
 		public void Sleep() { sleeping = true; }
 		public void WakeUp() { sleeping = false; }
 	}
@@ -76,7 +76,7 @@ namespace UnityEngine
 		{
 			List<Collider> all = new List<Collider>();
 			foreach (GameObject go in Engine.Active())
-				foreach (Component c in go.components) if (c is Collider && ((Collider)c).enabled) all.Add((Collider)c);
+				foreach (Component c in go.components) if (c is Collider) all.Add((Collider)c);
 			return all;
 		}
 
@@ -184,7 +184,7 @@ namespace UnityEngine
 	}
 
 	public class Light : Behaviour { }
-	public class GUIText : Behaviour { public string text = ""; }
+	public class GUIText : Behaviour { }
 	public class TextMesh : Component { public string text = ""; }
 	public class MeshFilter : Component { }
 
