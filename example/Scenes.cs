@@ -148,6 +148,7 @@ public static class Scenes
 		UIPanel help = lc.helpPanel = Panel<UIPanel>(pm.transform, "HelpPanel", false);
 		Buttons(help.transform, lc, "OnBackFromHelpPressed");
 		lc.panelManagerHelp = Add<UIPanelManager>(Node("HelpPages", help.transform));
+		Buttons(help.transform, lc.panelManagerHelp, "MoveForward", "MoveBack");
 		for (int i = 0; i < Locale.HelpTextHeaders.Length; i++)
 		{
 			UIPanel page = Panel<UIPanel>(lc.panelManagerHelp.transform, "HelpPage" + (i + 1), true);

@@ -88,14 +88,22 @@ public class MenuTests
 	}
 
 	[Fact]	// M7
-	public void Help_ShowsFirstPageFromLocale_BackReturns()
+	public void Help_ShowsPagesFromLocale_TurnsForwardAndBack_BackReturns()
 	{
 		Menu(null);
-		string screen = Go("press OnHelpPressed");
-		Assert.Contains("text: " + Locale.HelpTextHeaders[0] + "\ntext: " + Locale.HelpTextBodies[0].Replace("\n", " | "), screen);
-		Assert.DoesNotContain(Locale.HelpTextHeaders[1], screen);
+		string[] headers = Locale.HelpTextHeaders;
+		string screen = Go("press OnHelpPressed", "press MoveBack");
+		for (int i = 0; i < headers.Length; i++)
+		{
+			if (i > 0) screen = Go("press MoveForward");
+			Assert.Contains("text: " + headers[i] + "\ntext: " + Locale.HelpTextBodies[i].Replace("\n", " | "), screen);
+			Assert.Equal(1, System.Array.FindAll(headers, h => screen.Contains("text: " + h + "\n")).Length);
+		}
+		Assert.Contains("text: " + headers[headers.Length - 1] + "\n", Go("press MoveForward"));
+		Assert.Contains("text: " + headers[headers.Length - 2] + "\n", Go("press MoveBack"));
 		Assert.DoesNotContain("field:", screen);
 		Assert.Contains("field: Penguin Friend", Go("press OnBackFromHelpPressed"));
+		Assert.Contains("text: " + headers[0] + "\n", Go("press OnHelpPressed"));
 	}
 
 	[Fact]	// M8

@@ -38,6 +38,7 @@ public class UIBistateInteractivePanel : UIInteractivePanel { }
 public class UIPanelManager : MonoBehaviour
 {
 	public UIPanelBase initialPanel;
+	UIPanelBase current;
 
 	// shows the panel and hides the manager's other panels (its children's)
 	public void BringIn(UIPanelBase panel)
@@ -48,6 +49,23 @@ public class UIPanelManager : MonoBehaviour
 			if (other != null && other != panel) other.Hide();
 		}
 		panel.Reveal();
+		current = panel;
+	}
+
+	// the next / previous of the manager's panels in child order; nothing past the last / first
+	public void MoveForward() { Move(1); }
+	public void MoveBack() { Move(-1); }
+
+	void Move(int step)
+	{
+		List<UIPanelBase> panels = new List<UIPanelBase>();
+		foreach (Transform child in transform)
+		{
+			UIPanelBase panel = child.GetComponent<UIPanelBase>();
+			if (panel != null) panels.Add(panel);
+		}
+		int i = panels.IndexOf(current ?? initialPanel) + step;
+		if (i >= 0 && i < panels.Count) BringIn(panels[i]);
 	}
 }
 
