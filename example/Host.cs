@@ -1,5 +1,5 @@
 // The host's part of the engine: starts the first scene, runs frames, takes one command a line
-// (press, pick, type, tilt, tap, drag, wait, pause, quit) and prints what the screen shows.
+// (press, pick, type, tilt, tap, drag, wait, pause, network, quit) and prints what the screen shows.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -85,6 +85,7 @@ public static class Host
 				break;
 			case "wait": Wait(n[1]); break;
 			case "pause": Engine.Broadcast("OnApplicationPause", true); break;
+			case "network": iPhoneSettings.internetReachability = rest == "off" ? iPhoneNetworkReachability.NotReachable : iPhoneNetworkReachability.ReachableViaWiFiNetwork; break;
 			case "quit": Engine.Broadcast("OnApplicationQuit", null); return false;
 		}
 		return !Engine.quitRequested;

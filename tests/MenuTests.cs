@@ -165,8 +165,7 @@ public class MenuTests
 		{
 			Go("press OnOpenGameWebsitePressed", "press OnGetFullVersionPressed");
 			Assert.Equal("OpenURL: http://www.scoreboard.example\nOpenURL: http://www.scoreboard.example\n", log.ToString().Replace("\r", ""));
-			iPhoneSettings.internetReachability = iPhoneNetworkReachability.NotReachable;
-			Go("press OnOpenGameWebsitePressed", "press OnGetFullVersionPressed");
+			Go("network off", "press OnOpenGameWebsitePressed", "press OnGetFullVersionPressed");
 			Assert.Equal(2, log.ToString().Split("OpenURL").Length - 1);
 		}
 		finally { UnityEngineInternal.Engine.log = old; }

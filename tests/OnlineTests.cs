@@ -61,6 +61,8 @@ public class OnlineTests
 			Assert.False(Busy());
 			Assert.Contains("text: World's Top | Penguin Friend", screen);
 			Assert.Contains("Total Score       650 |  Rank                7", screen);
+			Host.Run("pick 6");
+			Assert.Contains("Highest Level       1 |", Host.Screen());
 			Assert.Contains("item 0:        1 P12", screen);
 			Assert.Contains("item 12:       13 P01", screen);
 
@@ -106,7 +108,7 @@ public class OnlineTests
 			Host.Run("press OnBrowseScoreOnlineAcceptOk");
 			Assert.Contains("OpenURL: http://www.scoreboard.example/scores?id=", log.ToString());
 
-			iPhoneSettings.internetReachability = iPhoneNetworkReachability.NotReachable;
+			Host.Run("network off");
 			Host.Run("press OnOnlineScoreModeButtonPressed");
 			Host.Wait(0.5f);
 			string screen = Host.Screen();

@@ -6,7 +6,7 @@ ScoreServerApp.Create(args).Run();
 
 public static class ScoreServerApp
 {
-    record Entry(string Name, int Score, int GamesPlayed, string PlayedWhen);
+    record Entry(string Name, int Score, int GamesPlayed, string PlayedWhen, int HighestSolved);
 
     // Builds the app (routes mapped) without running it; pass "--urls http://127.0.0.1:0" for a free port.
     public static WebApplication Create(string[] args)
@@ -26,6 +26,8 @@ public static class ScoreServerApp
             int.TryParse(q["levelpack"], out int pack);
             int.TryParse(q["score"], out int score);
             int.TryParse(q["gamesplayed"], out int played);
+            // the last level (counted from 1) with a score above 0
+            int highest = q["levelscores"].ToString().Split(',').Select(s => int.TryParse(s, out int v) ? v : 0).ToList().FindLastIndex(v => v > 0) + 1;
             List<Entry> ranked;
             lock (packs)
             {
@@ -34,7 +36,7 @@ public static class ScoreServerApp
                 {
                     string when = DateTime.Now.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture);
                     int best = entries.TryGetValue(name, out var old) ? Math.Max(old.Score, score) : score;
-                    entries[name] = new Entry(name, best, played, when);
+                    entries[name] = new Entry(name, best, played, when, highest);
                 }
                 ranked = entries.Values.OrderByDescending(e => e.Score)
                     .ThenBy(e => e.Name, StringComparer.Ordinal).ToList();
@@ -57,7 +59,7 @@ public static class ScoreServerApp
     {
         sb.Append($"<{tag} baserank=\"{baseRank}\" playerrank=\"{playerRank}\">\n");
         foreach (var e in list)
-            sb.Append($"<player name=\"{Escape(e.Name)}\" score=\"{e.Score}\" gamesplayed=\"{e.GamesPlayed}\" playedwhen=\"{e.PlayedWhen}\"/>\n");
+            sb.Append($"<player name=\"{Escape(e.Name)}\" score=\"{e.Score}\" gamesplayed=\"{e.GamesPlayed}\" playedwhen=\"{e.PlayedWhen}\" highestsolved=\"{e.HighestSolved}\"/>\n");
         sb.Append($"</{tag}>\n");
     }
 
