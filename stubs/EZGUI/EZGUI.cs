@@ -40,23 +40,8 @@ public class UIPanelManager : MonoBehaviour
 	public UIPanelBase initialPanel;
 	UIPanelBase current;
 
-	// shows the panel and hides the manager's other panels (its children's)
-	public void BringIn(UIPanelBase panel)
-	{
-		foreach (Transform child in transform)
-		{
-			UIPanelBase other = child.GetComponent<UIPanelBase>();
-			if (other != null && other != panel) other.Hide();
-		}
-		panel.Reveal();
-		current = panel;
-	}
-
-	// the next / previous of the manager's panels in child order; nothing past the last / first
-	public void MoveForward() { Move(1); }
-	public void MoveBack() { Move(-1); }
-
-	void Move(int step)
+	// the manager's panels: its children's, in child order
+	List<UIPanelBase> Panels()
 	{
 		List<UIPanelBase> panels = new List<UIPanelBase>();
 		foreach (Transform child in transform)
@@ -64,6 +49,24 @@ public class UIPanelManager : MonoBehaviour
 			UIPanelBase panel = child.GetComponent<UIPanelBase>();
 			if (panel != null) panels.Add(panel);
 		}
+		return panels;
+	}
+
+	// shows the panel and hides the manager's other panels
+	public void BringIn(UIPanelBase panel)
+	{
+		foreach (UIPanelBase other in Panels()) if (other != panel) other.Hide();
+		panel.Reveal();
+		current = panel;
+	}
+
+	// the next / previous of the manager's panels; nothing past the last / first
+	public void MoveForward() { Move(1); }
+	public void MoveBack() { Move(-1); }
+
+	void Move(int step)
+	{
+		List<UIPanelBase> panels = Panels();
 		int i = panels.IndexOf(current ?? initialPanel) + step;
 		if (i >= 0 && i < panels.Count) BringIn(panels[i]);
 	}

@@ -26,8 +26,6 @@ public static class ScoreServerApp
             int.TryParse(q["levelpack"], out int pack);
             int.TryParse(q["score"], out int score);
             int.TryParse(q["gamesplayed"], out int played);
-            // the last level (counted from 1) with a score above 0
-            int highest = q["levelscores"].ToString().Split(',').Select(s => int.TryParse(s, out int v) ? v : 0).ToList().FindLastIndex(v => v > 0) + 1;
             List<Entry> ranked;
             lock (packs)
             {
@@ -36,6 +34,8 @@ public static class ScoreServerApp
                 {
                     string when = DateTime.Now.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture);
                     int best = entries.TryGetValue(name, out var old) ? Math.Max(old.Score, score) : score;
+                    // the last level (counted from 1) with a score above 0
+                    int highest = q["levelscores"].ToString().Split(',').Select(s => int.TryParse(s, out int v) ? v : 0).ToList().FindLastIndex(v => v > 0) + 1;
                     entries[name] = new Entry(name, best, played, when, highest);
                 }
                 ranked = entries.Values.OrderByDescending(e => e.Score)
