@@ -259,7 +259,7 @@ using str = System.String;
         if (hitem > 0 && scoreScrollList.Count > 0)
         {
           int selectindex = Mathf.Min(scoreScrollList.Count - 1, hitem - 1);
-          scoreScrollList.ScrollPosition = Mathf.Clamp(selectindex / (scoreScrollList.Count - 6.0f), 0.0f, 1.0f);
+          scoreScrollList.ScrollPosition = (selectindex > 0) ? Mathf.Clamp(selectindex / (scoreScrollList.Count - 6.0f), 0.0f, 1.0f) : 0.0f;
           scoreScrollList.SetSelectedItem(selectindex);
         } else if (highlightRank < 0) {
           scoreScrollList.ScrollPosition = 0.0f;
@@ -354,9 +354,9 @@ using str = System.String;
         lResult = null;  // free the LevelResult pointer
       }
       if (unlockedIndex < 0) {
-        unlockedIndex = levelSelectList.Count - 1;
+        unlockedIndex = levelSelectList.Count;
       }
-      levelSelectList.SetSelectedItem(unlockedIndex - 1);
+      levelSelectList.SetSelectedItem(Mathf.Max(unlockedIndex - 1, 0));
       levelSelectList.ScrollListTo(Mathf.Clamp((unlockedIndex - 1) / (levelSelectList.Count - 1.0f), 0.0f, 1.0f));
     }
   }
@@ -708,7 +708,7 @@ using str = System.String;
         }
         break;
     }
-    if (!lastOnlineAttemptFailed)
+    if (!lastOnlineAttemptFailed && !launchScore.isConnecting)
     {
       OnScoreEntrySelect();
     }    

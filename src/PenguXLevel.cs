@@ -221,7 +221,7 @@ public class PenguXLevel
 	{
         // parse general attributes: levelName, timeout, minimal rescued
         levelInfo.levelName = li[xmlAttributeName] as string;
-        if(levelInfo.levelName == string.Empty)
+        if(string.IsNullOrEmpty(levelInfo.levelName))
         {
             throw new Exception("parsing levelInfo->levelName attribute");
         }
@@ -241,7 +241,7 @@ public class PenguXLevel
             case levelTypeTag.Prebuilt:
 			{
                 levelInfo.sceneName = li[xmlAttributePrefab] as string; 
-                if(levelInfo.sceneName == string.Empty)
+                if(string.IsNullOrEmpty(levelInfo.sceneName))
                 {
                     throw new Exception( "parsing levelInfo->scenePrefab attribute");
                 }
@@ -257,8 +257,8 @@ public class PenguXLevel
                 levelInfo.externalGroundTextureName = li[xmlAttributeGroundTex] as string;
                 levelInfo.externalSpeedMapName  = li[xmlAttributeSpeedMap] as string;
                 
-                if( (levelInfo.externalGroundTextureName == string.Empty) ||
-                    (levelInfo.externalSpeedMapName == string.Empty) )
+                if( string.IsNullOrEmpty(levelInfo.externalGroundTextureName) ||
+                    string.IsNullOrEmpty(levelInfo.externalSpeedMapName) )
                 {
                     throw new Exception("parsing levelInfo->groundTex/speedMap attribute");
                 }
@@ -282,7 +282,7 @@ public class PenguXLevel
     {
         // item->prefabName attribute
         item.prefabName = li[xmlAttributePrefab] as string;
-        if (item.prefabName == string.Empty)
+        if (string.IsNullOrEmpty(item.prefabName))
         {
 			throw new Exception("parsing levelItem->prefabName attribute");
         }

@@ -69,7 +69,8 @@ public class ScoreEntry : IComparable
         levelPackIndex      = src.levelPackIndex;
         levelPackName       = src.levelPackName;
 		levelAccessMask		= src.levelAccessMask;
-		levelPackResults	= src.levelPackResults;
+		levelPackResults	= new ArrayList();
+		foreach (LevelResult lr in src.levelPackResults) levelPackResults.Add(new LevelResult(lr));
 		playedWhen			= src.playedWhen;
 		_totalScore			= src._totalScore;
 	}
@@ -303,7 +304,7 @@ public class ScoreEntry : IComparable
             result =	"<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" +
 						"<lists>\n" +
 			            "\t<resultlist levelpackindex=\"" + levelPackIndex + 
-							"\" levelpackname=\"" + levelPackName + "\" />\n";
+							"\" levelpackname=\"" + levelPackName + "\">\n";
             result += "\t\t<player name=\"" 	+ playerName +
                                 "\" scores=\""      + scorestring +
                                 "\" solvedcount=\"" + solvedcountstring +
@@ -447,17 +448,17 @@ public class ScoreList : ArrayList
 		{
 			ScoreEntry se = new ScoreEntry(srcentry);
 			this.Insert(cl, se);
-			if(this.Count>ScoreListLength)
+			this.Sort();
+			if(this.Count>maxCount)
 			{
 				this.RemoveAt(this.Count-1);
 			}
-			this.Sort();
 		}
 	}
 
     public void AppendCopy(ScoreEntry srcentry)
     {
-        if (this.Count < ScoreListLength)
+        if (this.Count < maxCount)
         {
             ScoreEntry se = new ScoreEntry(srcentry);
             this.Add(se);
@@ -491,7 +492,7 @@ public class ScoreList : ArrayList
 		string result = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" +
                         "<lists>\n";
         result += "\t<" + groupname + " baserank=\"" + baseRank + "\" levelpackindex=\"" +
-            _levelPackIndex + "\" levelpackname=\"" + _levelPackName + "\"/>\n";
+            _levelPackIndex + "\" levelpackname=\"" + _levelPackName + "\">\n";
 
 		foreach(ScoreEntry se in this)
 		{

@@ -115,6 +115,9 @@ public class GameTests
 		Assert.All(p, m => Assert.Equal(stateTag.Locked, m.state));
 		Host.Run("press OnReleaseAllPressed");
 		Assert.All(p, m => Assert.Equal(stateTag.Walking, m.state));
+		p[0].searchTarget = null;
+		p[0].state = stateTag.Searching;
+		Assert.Equal(stateTag.Walking, p[0].state);
 
 		WalkInto(p[2], 51, 30, "1 0", 1);
 		Assert.Equal(stateTag.Trapped, p[2].state);
@@ -231,6 +234,8 @@ public class GameTests
 		Assert.Contains("name=\"Penguin Friend\"", PlayerPrefs.GetString("LocalScores"));
 		Assert.Contains("levelmask=\"3\"", PlayerPrefs.GetString("LocalStats"));
 		Assert.Contains("solvedcount=\"1,0,0\"", PlayerPrefs.GetString("LocalResults"));
+		Find<ButtonDisabler>().disabled = false;
+		Assert.Contains("button: OnPreviousLevelPressed\n", Host.Screen());
 
 		Host.Run("press OnNextLevelPressed");
 		Assert.Contains("text: Up Next: Mine Field (2/ 3)", Host.Screen());
@@ -285,6 +290,8 @@ public class GameTests
 		Assert.NotEqual(at, Pengus()[0].transform.position);
 
 		PlayerPrefs.DeleteKey("LocalStats");
+		Host.Run("pause");
+		Assert.Equal(0, Time.timeScale);
 		Host.Run("pause");
 		Assert.Equal(0, Time.timeScale);
 		Assert.Contains("<statslist", PlayerPrefs.GetString("LocalStats"));

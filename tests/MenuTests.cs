@@ -85,6 +85,11 @@ public class MenuTests
 		Assert.Contains("text: Local Scores | Pingu\n", screen);
 		Assert.Contains(" Total Score      2400 |  Rank                1 |  Games Played       12 |  Highest Level       2 ", screen);
 		Assert.Contains("field: Tux\n", Go("press OnBackFromScoreListPressed"));
+
+		ScoreList six = new ScoreList(50, 0, Scenes.PackName);
+		for (int i = 0; i < 6; i++) six.Add(new ScoreEntry("P" + i));
+		Launch().BuildScoreList(six, 1);
+		Assert.Equal(0f, Launch().scoreScrollList.ScrollPosition);
 	}
 
 	[Fact]	// M7

@@ -83,6 +83,12 @@ public class OnlineTests
 			Assert.DoesNotContain("Okay to send ?", Host.Screen());
 			Assert.Contains("OpenURL: http://www.scoreboard.example/scores?id=", log.ToString());
 			Assert.Contains("&name=Penguin+Friend", log.ToString());
+
+			score.playerName = "";
+			score.scoresOnlineValid = false;
+			lc.StartCoroutine(score.PutAndFetchOnline());
+			Settle();
+			Assert.True(score.scoresOnlineValid);
 		}
 		finally
 		{

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Xml.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -25,11 +26,17 @@ public class ScoreTests
     }
 
     [Fact]
-    public void ScoreList_Fill_SortsByScoreDescending()
+    public void ScoreList_Fill_SortsByScoreDescending_AppendToFullListDropsLowest()
     {
         ScoreList list = Parse("<player name=\"B\" score=\"20\"/>\n<player name=\"C\" score=\"5\"/>\n<player name=\"A\" score=\"300\"/>\n");
 
         Assert.Equal(new[] { "A", "B", "C" }, list.Cast<ScoreEntry>().Select(e => e.playerName));
+
+        ScoreList full = Parse(string.Concat(Enumerable.Range(1, 50).Select(i => "<player name=\"P" + i + "\" score=\"" + i * 10 + "\"/>\n")));
+        full.AppendCopyAndTrim(new ScoreEntry("Low") { totalScore = 5 });
+        Assert.Equal(50, full.Count);
+        Assert.Equal(-1, full.IndexOf("Low"));
+        Assert.Equal("P1", ((ScoreEntry)full[49]).playerName);
     }
 
     [Fact]
@@ -38,6 +45,7 @@ public class ScoreTests
         ScoreList list = Parse("<player name=\"Pingu\" score=\"2400\" levelmask=\"7\" gamesplayed=\"12\" playedwhen=\"100301120000\"/>\n"
                              + "<player name=\"Tux\" score=\"1800\" levelmask=\"3\" gamesplayed=\"8\" playedwhen=\"100228183000\"/>\n");
         ScoreList back = new ScoreList(new XMLParser().ParseString(list.ToXML("statslist"), "statslist", "player"), 50, 0, "Penguapp1 Lite");
+        Assert.Equal(2, XDocument.Parse(list.ToXML("statslist")).Root.Element("statslist").Elements("player").Count());
 
         Func<ScoreList, string[]> rows = l => l.Cast<ScoreEntry>()
             .Select(e => e.playerName + "|" + e.totalScore + "|" + e.levelAccessMask + "|" + e.gamesPlayed + "|" + e.playedWhen).ToArray();
@@ -101,6 +109,7 @@ public class ScoreTests
 
         Assert.Equal(1500, score.AddResult(1, 500, 80f, 2, 0, true));
         Assert.Equal(7ul, score.localCurrent.levelAccessMask);
+        Assert.Equal("1000,500,0", XDocument.Parse(score.localCurrent.LevelResultsToXML()).Root.Element("resultlist").Element("player").Attribute("scores").Value);
         Assert.Equal(new[] { "Pingu:2400", "Tux:1800", GameScore.DefaultName + ":1500", "Chilly:950", "Skipper:300" },
                      score.scoresLocal.Cast<ScoreEntry>().Select(e => e.playerName + ":" + e.totalScore));
     }

@@ -33,6 +33,7 @@ public class LevelPack : ArrayList {
 					//the Levelpack group
 					_levelPackName = XMLParser.GetGroupAttribute(txt, "levellist", "levelpackname" );
 					if( ! Int32.TryParse(XMLParser.GetGroupAttribute(txt, "levellist", "levelpackindex" ), out _levelPackIndex) ) {
+						_levelPackIndex = emptyLevelPackIndex;
 						throw (new Exception("Error parsing Levelpack Index from " + resourcename)) ;
 					}
                     //extract the single values and build list of levelnames

@@ -181,9 +181,10 @@ public class PenguHandler : CrowdMember {
 					case stateTag.Searching:
 						StopCoroutine(WalkStateCoroutine);
 						walkAnimState.speed = controller.searchSpeedFactor * controller.walkAnimSpeedFactor;
-                     	animation.CrossFade(clipNames[(int)animTag.Walking], 0.1f);
+                     	animation.CrossFade(clipNames[(int)groundWalkAnim], 0.1f);
                      	if (searchTarget == null) {
                      		state = stateTag.Walking;
+                     		return; // the nested set has shifted to Walking
                      	}
 						break;
 					case stateTag.Trapped:
@@ -211,7 +212,7 @@ public class PenguHandler : CrowdMember {
 						break;
 					case stateTag.Walking:
 						StopCoroutine(WalkStateCoroutine);
-						animation.CrossFade(clipNames[(int)animTag.Walking], 0.1f);
+						animation.CrossFade(clipNames[(int)groundWalkAnim], 0.1f);
 						currentChatter = soundStartWalk;
 						break;
 					case stateTag.Confused:

@@ -4,8 +4,8 @@ using System.Text.RegularExpressions;
 
 /// <summary>
 /// Small string based parser for the game's flat XML: reads the attributes of tags.
-/// Not a real XML parser; the score lists have a self-closed group tag followed by
-/// their players and a closing group tag, which a real parser would refuse.
+/// Not a real XML parser; it also reads score lists saved with a self-closed group tag
+/// followed by their players and a closing group tag, which a real parser would refuse.
 /// </summary>
 public class XMLParser {
 

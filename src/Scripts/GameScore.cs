@@ -292,7 +292,7 @@ public class GameScore
             {
                 if (scoresOnline != null) scoresOnline.Clear();
                 _scoresOnlineValid = false;
-                _scoresOnlineTopPlayerRank = -1;
+                _scoresOnlinePlayerRank = -1;
             }
         }
 
@@ -370,7 +370,7 @@ public class GameScore
         int deviceIndex = Globals.NonAppleDeviceIndex;
         if (iPhoneSettings.internetReachability != iPhoneNetworkReachability.NotReachable)
         {
-            int scorecode = localCurrent.playerName[score % localCurrent.playerName.Length] * score;
+            int scorecode = (localCurrent.playerName.Length > 0) ? localCurrent.playerName[score % localCurrent.playerName.Length] * score : 0;
             string req = String.Format(
                 scoreURLFormat,
                 WWW.EscapeURL(Globals.DeviceID),

@@ -107,7 +107,7 @@ public static class Globals
     public static string StringTrim(string st, int len)
     {
         if (len > 0 &&
-            st.Length > len) return st.Substring(0, len - 1);
+            st.Length > len) return st.Substring(0, len);
         else return st;
     }
 

@@ -110,7 +110,7 @@ public class GameController : MonoBehaviour
             {
                 gameScore.PutStats();
             }
-            OnPausePressed();
+            PauseGame();
 		}
 	}
 	void OnApplicationFocus(bool hasFocus)
@@ -122,7 +122,7 @@ public class GameController : MonoBehaviour
             {
                 gameScore.PutStats();
             }
-            OnPausePressed();
+            PauseGame();
         }
 	}
     // singleton property

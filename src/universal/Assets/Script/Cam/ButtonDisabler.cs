@@ -15,7 +15,7 @@ public class ButtonDisabler : MonoBehaviour {
 			_disabled = value;
 			foreach (UIButton button in buttons) {
 				button.controlIsEnabled = !_disabled;
-				if (hideWhenDisabled) button.gameObject.SetActiveRecursively(false);
+				if (hideWhenDisabled) button.gameObject.SetActiveRecursively(!_disabled);
 			}
 		}
 	}

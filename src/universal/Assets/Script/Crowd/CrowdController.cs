@@ -530,7 +530,7 @@ public class CrowdController : MonoBehaviour {
 				newMem.baseSpeedVariance = 1f + Random.Range(-maxSpeedVariance, maxSpeedVariance) ;
 				newMem.speed = baseSpeed * newMem.baseSpeedVariance * newMem.groundSpeedFactor;
 				crowd.Add(newMem);
-				if (crowd.Count == 1) crowdCenter = spawnpoint;
+				if (crowd.Count == 1) crowdCenter = newMem.transform.localPosition;
 				return (newMem);
 				
 			}
