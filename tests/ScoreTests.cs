@@ -44,8 +44,9 @@ public class ScoreTests
     {
         ScoreList list = Parse("<player name=\"Pingu\" score=\"2400\" levelmask=\"7\" gamesplayed=\"12\" playedwhen=\"100301120000\"/>\n"
                              + "<player name=\"Tux\" score=\"1800\" levelmask=\"3\" gamesplayed=\"8\" playedwhen=\"100228183000\"/>\n");
-        ScoreList back = new ScoreList(new XMLParser().ParseString(list.ToXML("statslist"), "statslist", "player"), 50, 0, "Penguapp1 Lite");
-        Assert.Equal(2, XDocument.Parse(list.ToXML("statslist")).Root.Element("statslist").Elements("player").Count());
+        string xml = list.ToXML("statslist");
+        ScoreList back = new ScoreList(new XMLParser().ParseString(xml, "statslist", "player"), 50, 0, "Penguapp1 Lite");
+        Assert.Equal(2, XDocument.Parse(xml).Root.Element("statslist").Elements("player").Count());
 
         Func<ScoreList, string[]> rows = l => l.Cast<ScoreEntry>()
             .Select(e => e.playerName + "|" + e.totalScore + "|" + e.levelAccessMask + "|" + e.gamesPlayed + "|" + e.playedWhen).ToArray();
