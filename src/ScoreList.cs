@@ -265,7 +265,7 @@ public class ScoreEntry : IComparable
             specialsstring  	= specialsstring.TrimEnd(',');
             solvetimestring 	= solvetimestring.TrimEnd(',');
 
-            result = "<player name=\"" + playerName +
+            result = "<player name=\"" + System.Security.SecurityElement.Escape(playerName) +
                                 "\" scores=\""      + scorestring +
                                 "\" solvedcount=\"" + solvedcountstring +
                                 "\" survivors=\""   + survivorstring +
@@ -305,7 +305,7 @@ public class ScoreEntry : IComparable
 						"<lists>\n" +
 			            "\t<resultlist levelpackindex=\"" + levelPackIndex + 
 							"\" levelpackname=\"" + levelPackName + "\">\n";
-            result += "\t\t<player name=\"" 	+ playerName +
+            result += "\t\t<player name=\"" 	+ System.Security.SecurityElement.Escape(playerName) +
                                 "\" scores=\""      + scorestring +
                                 "\" solvedcount=\"" + solvedcountstring +
                                 "\" survivors=\""   + survivorstring +
@@ -496,7 +496,7 @@ public class ScoreList : ArrayList
 
 		foreach(ScoreEntry se in this)
 		{
-			result += "\t\t<player name=\"" + se.playerName + 
+			result += "\t\t<player name=\"" + System.Security.SecurityElement.Escape(se.playerName) + 
 				            "\" score=\"" + se.totalScore + 
                             "\" levelmask=\"" + se.levelAccessMask + 
 				            "\" gamesplayed=\"" + se.gamesPlayed +

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Net;
 using System.Text.RegularExpressions;
 
 /// <summary>
@@ -82,7 +83,7 @@ public class XMLParser {
 					break;
 				}
 				if (name != null) {
-					attributes[name] = xml.Substring(i + 1, close - i - 1);
+					attributes[name] = WebUtility.HtmlDecode(xml.Substring(i + 1, close - i - 1));
 				}
 				name = null;
 				i = close;

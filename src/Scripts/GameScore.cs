@@ -594,7 +594,7 @@ public class GameScore
 
     public void PutLevelResults(ScoreEntry entry)
     {
-        string findstr = "name=\"" + entry.playerName + "\"";
+        string findstr = "name=\"" + System.Security.SecurityElement.Escape(entry.playerName) + "\"";
 
         string localRs = PlayerPrefs.GetString(prefsKeyLocalResults);
         string savestr = string.Empty;
@@ -636,7 +636,7 @@ public class GameScore
 
     public void FetchLevelResults(ScoreEntry entry)
     {
-        string findstr = "name=\"" + entry.playerName + "\"";
+        string findstr = "name=\"" + System.Security.SecurityElement.Escape(entry.playerName) + "\"";
 
         string localRs = PlayerPrefs.GetString(prefsKeyLocalResults);
 
