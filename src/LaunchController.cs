@@ -98,7 +98,7 @@ using str = System.String;
           throw new system.Exception("LaunchController: Persistent DataHandler not found !!!");
         }
         // do Init System Stuff if came from Startsplash
-        eternalFlame.musicEnabled = PlayerPrefs.GetInt("MusicEnabled", 1) == 1;            
+        eternalFlame.musicEnabled = PlayerPrefs.GetInt(Globals.prefsKeyMusicEnabled, 1) == 1;            
         if (eternalFlame.musicEnabled && eternalFlame.musicInMenuTrackToPlay != null)
         {
           eternalFlame.musicTrack = eternalFlame.musicInMenuTrackToPlay;
@@ -191,7 +191,7 @@ using str = System.String;
       // 2. Create the Scorestuff but only with levelresults from project
       launchScore = new GameScore(eternalFlame.gameLevels);
       // 3. Set the Nameinput- change the max-length of 10 chars to 30 for Onliners
-      playerTextField.maxLength = 30;
+      playerTextField.maxLength = GameScore.NameLengthMax;
       playerTextField.Text = launchScore.playerName;
       // 4. Rebuild the Levelselect List inside panel with fresh levelitems from log
       BuildLevelSelect();
@@ -279,7 +279,7 @@ using str = System.String;
       {
         // This adds HighscoreEntryInfos to the right side 
         scorePanelText.headerText = str.Format(currentListHeader, Globals.StringTrimWithElipses(entry.playerName, PanelHeaderDisplayNameLength));
-        scorePanelText.bodyText = str.Format("-----------------------\n Total Score  {0,8:##0}\n Rank         {1,8:##0}\n Games Played {2,8:##0}\n Highest Level{3,8}\n-----------------------\n",
+        scorePanelText.bodyText = str.Format(Locale.ScoreDataFormat,
                                               entry.totalScore,
                                               item.Index + scrollListBaseRank,
                                               entry.gamesPlayed,
@@ -289,7 +289,7 @@ using str = System.String;
       {
         // This adds HighscoreEntryInfos to the right side 
         scorePanelText.headerText = str.Format(currentListHeader, Globals.StringTrimWithElipses(item.Text, PanelHeaderDisplayNameLength));
-        scorePanelText.bodyText = str.Format("-----------------------\n Total Score  {0,8:##0}\n Rank         {1,8:##0}\n Games Played {2,8:##0}\n Highest Level{3,8}\n-----------------------\n",
+        scorePanelText.bodyText = str.Format(Locale.ScoreDataFormat,
                                               0,
                                               item.Index + scrollListBaseRank,
                                               0,
@@ -343,13 +343,13 @@ using str = System.String;
         LevelResult lResult = launchScore.localCurrent.GetLevelResult(i);
         if (lResult != null && lResult.timesSolved > 0)
         {
-          multiHandler[0] = "Score:\nTime:";
+          multiHandler[0] = Locale.LevelSelectResultLabel;
           multiHandler[1] = lResult.levelScore+"\n"+lResult.solveTime;
         }
         else
         {
-          multiHandler[0] = "[#646464]Score:\nTime:";
-          multiHandler[1] = "[#646464]-----\n-----";
+          multiHandler[0] = Locale.LevelSelectResultLabelNotSolved;
+          multiHandler[1] = Locale.LevelSelectResultNotSolved;
         }
         lResult = null;  // free the LevelResult pointer
       }
@@ -370,7 +370,7 @@ using str = System.String;
       playerTextField.Text = launchScore.playerName;
       if (string.IsNullOrEmpty(playerTextField.Text))
       {
-        playerTextField.Text = "Penguin Friend";
+        playerTextField.Text = GameScore.DefaultName;
       }
     }
     return valid;
@@ -427,8 +427,8 @@ using str = System.String;
         PanelTextHandler warningPopupText = warningPopup.GetComponent<PanelTextHandler>() as PanelTextHandler;
         if (warningPopupText != null)
         {
-          warningPopupText.headerText = "Caution !";
-          warningPopupText.bodyText = "You are about to delete\nyour whole progress\nin the Game...";
+          warningPopupText.headerText = Locale.WarningRestartGameHeader;
+          warningPopupText.bodyText = Locale.WarningRestartGameBody;
         }
         warningOkButton.methodToInvoke = OnNewGameOkCallback;
         warningPopup.Reveal();
@@ -439,7 +439,7 @@ using str = System.String;
 
   public void OnNewGameOk() 
   {
-    launchScore.localCurrent.levelAccessMask = 1; // start with Level 1 only
+    launchScore.localCurrent.levelAccessMask = ScoreEntry.defaultLevelAccessMask; // start with Level 1 only
     launchScore.ResetStats();
     launchScore.PutStats();
     launchScore.FetchStats();
@@ -485,36 +485,36 @@ using str = System.String;
   {
     scoreBtnPanel.Reveal();
     profileBtnPanel.Hide();
-    scorePanelText.bodyText = " Pick an Entry\n from the List\n";
+    scorePanelText.bodyText = Locale.ScoreSelectBody;
     switch (mode)
     {
       case ScoreModeTag.Local:
-        scorePanelText.headerText = str.Format("Local Scores\n{0}", str.Empty);
-        currentListHeader = "Local Scores\n{0}";
+        scorePanelText.headerText = str.Format(Locale.LocalScoreHeader, str.Empty);
+        currentListHeader = Locale.LocalScoreHeader;
         onlineScoreModeButton.SetToggleState(0);
         break;
       case ScoreModeTag.Online:
         if (eternalFlame.onlineAccepted)
         {
-          scorePanelText.headerText = str.Format("Online Scores\n{0}", str.Empty);
-          currentListHeader = "Online Scores\n{0}";
+          scorePanelText.headerText = str.Format(Locale.OnlineScoreHeader, str.Empty);
+          currentListHeader = Locale.OnlineScoreHeader;
           onlineScoreModeButton.SetToggleState(1);
         }
         break;
       case ScoreModeTag.OnlineTop:
         if (eternalFlame.onlineAccepted)
         {
-          scorePanelText.headerText = str.Format("World's Top\n{0}", str.Empty);
-          currentListHeader = "World's Top\n{0}";
+          scorePanelText.headerText = str.Format(Locale.OnlineTopScoreHeader, str.Empty);
+          currentListHeader = Locale.OnlineTopScoreHeader;
           onlineScoreModeButton.SetToggleState(0);
         }
         break;
       case ScoreModeTag.Profile:
         scoreBtnPanel.Hide();
         profileBtnPanel.Reveal();
-        scorePanelText.bodyText = " Pick a Profile\n from the List\n";
-        currentListHeader = "Selected Profile\n{0}";
-        scorePanelText.headerText = str.Format("Selected Profile\n{0}", str.Empty);
+        scorePanelText.bodyText = Locale.PlayerSelectBody;
+        currentListHeader = Locale.PlayerSelectHeader;
+        scorePanelText.headerText = str.Format(Locale.PlayerSelectHeader, str.Empty);
         profileButton.controlIsEnabled = false;
         break;
     }
@@ -628,9 +628,8 @@ using str = System.String;
     PanelTextHandler warningPopupText = warningPopup.GetComponent<PanelTextHandler>() as PanelTextHandler;
     if (warningPopupText != null)
     {
-      warningPopupText.headerText = "Okay to send ?";
-      warningPopupText.bodyText = "This will transmit your current\nScores and Game Statistics only.\n" + 
-        "This Message will reappear after\nyou restarted the Application\n";
+      warningPopupText.headerText = Locale.WarningOnlineHeader;
+      warningPopupText.bodyText = Locale.WarningOnlineBody;
     }
     warningOkButton.methodToInvoke = callbackMethodName;
     warningPopup.Reveal();    
@@ -664,7 +663,7 @@ using str = System.String;
       case 1:   // Online scores
         if (eternalFlame.onlineAccepted) 
         {
-          scorePanelText.headerText = "Connecting...";
+          scorePanelText.headerText = Locale.NetworkConnectHeader;
           scorePanelText.bodyText = str.Empty;
           lastOnlineAttemptFailed = false;
           if (launchScore.scoresOnlineValid)
@@ -687,7 +686,7 @@ using str = System.String;
       case 0:   // World's top scores
         if (eternalFlame.onlineAccepted) 
         {
-          scorePanelText.headerText = "Connecting...";
+          scorePanelText.headerText = Locale.NetworkConnectHeader;
           scorePanelText.bodyText = str.Empty;
           lastOnlineAttemptFailed = false;
           if (launchScore.scoresOnlineTopValid)
@@ -724,8 +723,8 @@ using str = System.String;
       StopCoroutine(FillOnlineScoreListCoroutineName);
       launchScore.HardKillWWWRequest();
       launchScore.scoresOnlineTopValid = launchScore.scoresOnlineValid = false;
-      scorePanelText.headerText = "Connection\nfailed...";
-      scorePanelText.bodyText = " Server Connection is\n currently unavailable.";
+      scorePanelText.headerText = Locale.NetworkErrorHeader;
+      scorePanelText.bodyText = Locale.NetworkServerError;
       scoreScrollList.controlIsEnabled = onlineScoreModeButton.controlIsEnabled = true;
       onlineScoreModeButton.SetToggleState(0);
     }
@@ -742,8 +741,8 @@ using str = System.String;
     else    //  noConnection() result - just message someting and fall back to Local scores
     {
       lastOnlineAttemptFailed = true;
-      scorePanelText.headerText = "Connection\nfailed...";
-      scorePanelText.bodyText = " Internetconnection is\n currently unavailable.\n Please re-check your\n Device Settings.";
+      scorePanelText.headerText = Locale.NetworkErrorHeader;
+      scorePanelText.bodyText = Locale.NetworkNotAvailableError;
       onlineScoreModeButton.SetToggleState(0);
     }
     onlineScoreModeButton.controlIsEnabled = scoreScrollList.controlIsEnabled = true;
@@ -760,8 +759,8 @@ using str = System.String;
     else    //  noConnection() result - just message someting and fall back to Local scores
     {
       lastOnlineAttemptFailed = true;
-      scorePanelText.headerText = "Connection\nfailed...";
-      scorePanelText.bodyText = " Internetconnection is\n currently unavailable.\n Please re-check your\n Device Settings.";
+      scorePanelText.headerText = Locale.NetworkErrorHeader;
+      scorePanelText.bodyText = Locale.NetworkNotAvailableError;
       onlineScoreModeButton.SetToggleState(0);
     }
     onlineScoreModeButton.controlIsEnabled = scoreScrollList.controlIsEnabled = true;
@@ -812,7 +811,7 @@ using str = System.String;
       eternalFlame.musicEnabled = false;
       eternalFlame.MusicFadeOut();
     }
-    PlayerPrefs.SetInt("MusicEnabled", eternalFlame.musicEnabled ? 1 : 0);
+    PlayerPrefs.SetInt(Globals.prefsKeyMusicEnabled, eternalFlame.musicEnabled ? 1 : 0);
   }
  
   public void OnTitlePanelPressed()

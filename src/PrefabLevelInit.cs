@@ -32,7 +32,7 @@ public class PrefabLevelInit : MonoBehaviour {
 
         if (debugColliders == false)
         {
-            GameObject[] colliders = GameObject.FindGameObjectsWithTag("InvisibleColliders");
+            GameObject[] colliders = GameObject.FindGameObjectsWithTag(Globals.InvisibleCollidersLayerTag);
             foreach (GameObject go in colliders)
             {
                 Destroy(go.GetComponent<MeshFilter>());

@@ -54,11 +54,11 @@ public class ScoreEntry : IComparable
 	public ScoreEntry(string n)
 	{
 		playerName = n;
-        levelPackIndex = -1;
-		levelPackName = "LevelPackNameNotSet";
+        levelPackIndex = LevelPack.emptyLevelPackIndex;
+		levelPackName = LevelPack.emptyLevelPackName;
         levelAccessMask = defaultLevelAccessMask;
 		levelPackResults = new ArrayList();
-		playedWhen = System.DateTime.Now.ToString("yyMMddHHmmss");
+		playedWhen = System.DateTime.Now.ToString(Globals.DateTimeFormat);
 		_totalScore = 0;
 	}
 
@@ -174,8 +174,8 @@ public class ScoreEntry : IComparable
     public void Reset()
     {
         gamesPlayed         = 0;
-        levelAccessMask     = 1L;
-		playedWhen = System.DateTime.Now.ToString("yyMMddHHmmss");
+        levelAccessMask     = defaultLevelAccessMask;
+		playedWhen = System.DateTime.Now.ToString(Globals.DateTimeFormat);
         
         foreach(LevelResult lr in levelPackResults)
         {
@@ -357,8 +357,8 @@ public class ScoreList : ArrayList
         get { return _levelPackName; }
     }
 
-    private int     _levelPackIndex = -1;
-    private string  _levelPackName = "LevelPackNameNotSet";
+    private int     _levelPackIndex = LevelPack.emptyLevelPackIndex;
+    private string  _levelPackName = LevelPack.emptyLevelPackName;
 
 	public ScoreList(int limit, int packindex, string packname)
 	{

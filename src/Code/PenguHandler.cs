@@ -308,7 +308,7 @@ public class PenguHandler : CrowdMember {
    
 	//reset internal penguin state to walking or blown back 
     public void OnCollisionEnter(Collision cols) {
-	 	if (cols.gameObject.tag == "Penguin" && _state == stateTag.Trapped) {
+	 	if (cols.gameObject.tag == Globals.PenguLayerTag && _state == stateTag.Trapped) {
      		audio.Stop();
 	 		controller.StopFollow(transform);
 	 		state = stateTag.Walking;
@@ -341,7 +341,7 @@ public class PenguHandler : CrowdMember {
     	
     		switch (trigger.type) {
 				case TriggerHandler.typeTag.DoNothingTrigger:
-			    	if (col.gameObject.tag == "GatherPoint" && _state == stateTag.Searching) {
+			    	if (col.gameObject.tag == Globals.GatherPointLayerTag && _state == stateTag.Searching) {
 	    				searchTarget=null;
 	    				state = stateTag.Walking;
 	    			}

@@ -61,8 +61,8 @@ public class GameScore
     private bool _scoresOnlineValid = false;
     private bool _scoresOnlineTopValid = false;
 
-    private int relatedLevelPackIndex = -1;
-    private string relatedLevelPackName = "LevelPackNameNotSet";
+    private int relatedLevelPackIndex = LevelPack.emptyLevelPackIndex;
+    private string relatedLevelPackName = LevelPack.emptyLevelPackName;
     private int relatedLevelCount = 0;
 
     private readonly string scoreURLFormat = ScoreBaseURLLight;
@@ -92,9 +92,9 @@ public class GameScore
             localCurrent.playerName = localCurrent.playerName.Substring(0, NameLengthMax);
         }
 
-        _scoresLocal = new ScoreList(50, relatedLevelPackIndex, relatedLevelPackName);
-        _scoresOnline = new ScoreList(50, relatedLevelPackIndex, relatedLevelPackName);
-        _scoresOnlineTop = new ScoreList(50, relatedLevelPackIndex, relatedLevelPackName);
+        _scoresLocal = new ScoreList(ScoreList.ScoreListLength, relatedLevelPackIndex, relatedLevelPackName);
+        _scoresOnline = new ScoreList(ScoreList.ScoreListLength, relatedLevelPackIndex, relatedLevelPackName);
+        _scoresOnlineTop = new ScoreList(ScoreList.ScoreListLength, relatedLevelPackIndex, relatedLevelPackName);
 
         for (int LR = 0; LR < relatedLevelCount; LR++)
         {
@@ -117,7 +117,7 @@ public class GameScore
     {
 
         localCurrent.gamesPlayed++;
-        localCurrent.playedWhen = DateTime.Now.ToString("yyMMddHHmmss");
+        localCurrent.playedWhen = DateTime.Now.ToString(Globals.DateTimeFormat);
 
         if (levelsolved)
         {
@@ -494,13 +494,13 @@ public class GameScore
             string levelpackname = XMLParser.GetGroupAttribute(localSs, "statslist", "levelpackname");
             string lpi = XMLParser.GetGroupAttribute(localSs, "statslist", "levelpackindex");
             int levelpackindex = 0;
-            if (!int.TryParse(lpi, out levelpackindex)) levelpackindex = -1;
+            if (!int.TryParse(lpi, out levelpackindex)) levelpackindex = LevelPack.emptyLevelPackIndex;
 
-            ScoreList res = new ScoreList(slocal, 50, levelpackindex, levelpackname);
+            ScoreList res = new ScoreList(slocal, ScoreList.StatsListLengthMax, levelpackindex, levelpackname);
             return res;
         }
 
-        ScoreList statslist = new ScoreList(50, localCurrent.levelPackIndex, localCurrent.levelPackName);
+        ScoreList statslist = new ScoreList(ScoreList.StatsListLengthMax, localCurrent.levelPackIndex, localCurrent.levelPackName);
         statslist.Add(localCurrent);
 
         PlayerPrefs.SetString(prefsKeyLocalStats, statslist.ToXML("statslist"));
@@ -535,7 +535,7 @@ public class GameScore
         if (localSs != string.Empty)
         {
             Hashtable[] slocal = scoreParser.ParseString(localSs, "statslist", "player");
-            ScoreList statslist = new ScoreList(slocal, 50, entry.levelPackIndex, entry.levelPackName);
+            ScoreList statslist = new ScoreList(slocal, ScoreList.StatsListLengthMax, entry.levelPackIndex, entry.levelPackName);
 
             bool entryfound = false;
             foreach (ScoreEntry ce in statslist)
@@ -552,7 +552,7 @@ public class GameScore
             if (!entryfound)
             {
                 statslist.Insert(0, entry);
-                if (statslist.Count > 50)
+                if (statslist.Count > ScoreList.StatsListLengthMax)
                 {
                     long minPlayedWhen = long.Parse(entry.playedWhen);
                     long entPlayedWhen = 0;
@@ -581,7 +581,7 @@ public class GameScore
         }
         else
         {
-            ScoreList statslist = new ScoreList(50, entry.levelPackIndex, entry.levelPackName);
+            ScoreList statslist = new ScoreList(ScoreList.StatsListLengthMax, entry.levelPackIndex, entry.levelPackName);
             statslist.Add(entry);
 
             PlayerPrefs.SetString(prefsKeyLocalStats, statslist.ToXML("statslist"));

@@ -231,7 +231,7 @@ public class GameController : MonoBehaviour
 			eternalFlame = FindObjectOfType(typeof(PersistentDataHandler)) as PersistentDataHandler;
 			if (eternalFlame == null)
 	        {
-	            GameObject karma = Instantiate(eternalFlamePrefab, new Vector3(0f,0f,0f), Quaternion.identity) as GameObject;
+	            GameObject karma = Instantiate(eternalFlamePrefab, Vector3.zero, Quaternion.identity) as GameObject;
 	            if (karma != null)
 	            {
 		        	eternalFlame = karma.GetComponent<PersistentDataHandler>();
@@ -244,7 +244,7 @@ public class GameController : MonoBehaviour
 	
 		        // Setup Default Options etc.
 				// MUST set Defaults (eg. levelpack to load in Launchscene with PersistendDataHandler or here !!!
-		        eternalFlame.musicEnabled = (PlayerPrefs.GetInt("MusicEnabled", 1) == 1);
+		        eternalFlame.musicEnabled = (PlayerPrefs.GetInt(Globals.prefsKeyMusicEnabled, 1) == 1);
 		        eternalFlame.InitLevelPack(debugLevelPack);
 	        }
 		}
@@ -402,7 +402,7 @@ public class GameController : MonoBehaviour
                         {
                             switch (screenRayHit.collider.gameObject.tag)
                             {
-                                case ("Levelground"):
+                                case (Globals.LevelGroundLayerTag):
                                     {
                                         if (TouchMouse.currentMouseTouch.tapCount == 2)
                                             penguMaster.GatherMembersAt(screenRayHit.point);
@@ -481,7 +481,7 @@ public class GameController : MonoBehaviour
                 // MUST find groundobject first, all else depends on that!
 		        while (currentGround == null && idx < 100)
 		        {
-		    		currentGround = GameObject.FindWithTag("Levelground");
+		    		currentGround = GameObject.FindWithTag(Globals.LevelGroundLayerTag);
 					if (currentGround != null)
 					{
 		    			if (currentGround.GetComponent<GroundHandler>() )
@@ -502,7 +502,7 @@ public class GameController : MonoBehaviour
 	            else
 	            {
 	                // get penguins instantiated from artist's prefabs ... otherwise, get prefabs by resource loading
-	                GameObject[] penguDummies = GameObject.FindGameObjectsWithTag("Penguin");
+	                GameObject[] penguDummies = GameObject.FindGameObjectsWithTag(Globals.PenguLayerTag);
 					bool pengusGenerated = false;
 					foreach (GameObject dummy in penguDummies)
 					{
@@ -592,7 +592,7 @@ public class GameController : MonoBehaviour
             {
                 audio.PlayOneShot(levelTimeTickSound);
             }
-            guiScore.Text = string.Format("Time left: {0,3:000}\tRescued: {1,2:00}/{2,2:00}\tAlive: {3,2:00}\tLost: {4,2:00}",
+            guiScore.Text = string.Format(Locale.HUDStatsFormat,
                                                          currentGameStats.durationLeft, currentGameStats.rescuedCount, currentGameStats.rescuedMin, currentGameStats.ingameCount, currentGameStats.killedCount);
             yield return new WaitForSeconds(guiUpdateTick);
         }
@@ -680,16 +680,16 @@ public class GameController : MonoBehaviour
         PanelTextHandler pt = gameLostPanelHandler.gameObject.GetComponent<PanelTextHandler>() as PanelTextHandler;
         if (pt)
         {
-            pt.headerText = ("Ohhh Noohhh! You failed!");
-            pt.bodyText = ("You failed to beat this Level,\nbecause ");
+            pt.headerText = Locale.LevelLostHeader;
+            pt.bodyText = Locale.LevelLostText;
             if (currentGameStats.rescuedFailed)
             {
-                pt.bodyText += string.Format("You lost to many Penguins!\nYou lost {2} Penguins already\nand failed to rescue {0} out of {1}.\n"
+                pt.bodyText += string.Format(Locale.LevelLostReasonPenguins
                     , currentGameStats.rescuedMin, gameLevels.currentLevel.penguinCount, currentGameStats.killedCount);
             }
             else if (currentGameStats.durationFailed)
             {
-                pt.bodyText += string.Format("You ran out of Time!\nYou failed to rescue {0} out of {1}\nPenguins in {2} seconds\n"
+                pt.bodyText += string.Format(Locale.LevelLostReasonTime
                     , currentGameStats.rescuedMin, gameLevels.currentLevel.penguinCount, currentGameStats.durationMax);
             }
         }
@@ -748,21 +748,21 @@ public class GameController : MonoBehaviour
             {
                 audio.PlayOneShot(levelWonBestSound);
 
-                pt.headerText = string.Format("New Best for \"{0}\"!", currentGameStats.levelName);
+                pt.headerText = string.Format(Locale.LevelWonBestHeader, currentGameStats.levelName);
                 best = levelResult;
             }
             else
             {
                 audio.PlayOneShot(levelWonSound);
 
-                pt.headerText = string.Format("Level \"{0}\" solved in {1,5:0.0} Secs!"
+                pt.headerText = string.Format(Locale.LevelWonHeader
                                                         , currentGameStats.levelName, currentGameStats.duration);
 
                 best = oldResult;
             }
 
 
-            pt.bodyText = string.Format("--------------------------\n Timebonus  {0,5:0.0}x{1,2:0}={2,4:0}\n Survivors     {3,2:0}x{4,2:0}={5,4:0}\n Levelscore        {6,6:0}\n--------------------------\n Best Score         {7,5}\n Best Time (secs)   {8,5:0.0}\n Times Solved        {9,4:0}\n"
+            pt.bodyText = string.Format(Locale.LevelResultFormat
                                                      , timeBonus, currentGameStats.durationBonusPer, currentGameStats.durationScore, currentGameStats.rescuedCount + currentGameStats.ingameCount, currentGameStats.rescuedBonusPer, currentGameStats.rescuedScore, currentGameStats.levelScore, best.levelScore, best.solveTime, levelResult.timesSolved);
         }
 
@@ -803,8 +803,8 @@ public class GameController : MonoBehaviour
             if (oldLevelResult != null)
             {            
                 PenguXLevel pxl = gameLevels.currentLevel;
-                pt.headerText = string.Format("Up Next: {0} ({1}/{2,2:#0})", pxl.levelName, gameLevels.currentLevelIndex + 1, gameLevels.levelCount);
-                pt.bodyText = string.Format("--------------------------\n Start Penguins        {0,2:0}\n To Rescue             {1,2:0}\n Level Timeout        {2,3:0}\n--------------------------\n Best Score         {3,5:0}\n Best Time (secs)   {4,5}\n Times Solved        {5,4:0}\n",
+                pt.headerText = string.Format(Locale.LevelIntroHeader, pxl.levelName, gameLevels.currentLevelIndex + 1, gameLevels.levelCount);
+                pt.bodyText = string.Format(Locale.LevelIntroDataFormat,
                 pxl.penguinCount, pxl.levelInfo.minimalRescued, pxl.levelInfo.levelTimeout, oldLevelResult.levelScore, oldLevelResult.solveTime == 0 ? "-" : oldLevelResult.solveTime.ToString("F1"), oldLevelResult.timesSolved);
             }
         }
@@ -935,7 +935,7 @@ public class GameController : MonoBehaviour
         // this resets the crowd to logic objects 
         // ->stop actionlogic + clear crowd
         penguMaster.ResetCrowd(true);
-        GameObject levelroot = GameObject.FindWithTag("Levelroot");
+        GameObject levelroot = GameObject.FindWithTag(Globals.LevelRootLayerTag);
         if (levelroot != null)
         {
             levelroot.SetActiveRecursively(false);
@@ -1071,7 +1071,7 @@ public class GameController : MonoBehaviour
             penguMaster.WalkAllLockedAndIdle();
             
             // ok, we re placed in scene, so we can start triggerlisteners...
-            GameObject levelroot = GameObject.FindWithTag("Levelroot");
+            GameObject levelroot = GameObject.FindWithTag(Globals.LevelRootLayerTag);
             if (levelroot != null)
             {
                 TriggerListener[] listeners = levelroot.GetComponentsInChildren<TriggerListener>() as TriggerListener[];
@@ -1109,7 +1109,7 @@ public class GameController : MonoBehaviour
                 eternalFlame.musicEnabled = false;
                 eternalFlame.MusicFadeOut();
             }
-            PlayerPrefs.SetInt("MusicEnabled", eternalFlame.musicEnabled ? 1 : 0);
+            PlayerPrefs.SetInt(Globals.prefsKeyMusicEnabled, eternalFlame.musicEnabled ? 1 : 0);
         }
     }
     #region DebugButtonHandlers
