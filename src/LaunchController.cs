@@ -91,7 +91,7 @@ using str = System.String;
         GameObject eternalObject = Instantiate(eternalFlamePrefab, Vector3.zero, Quaternion.identity) as GameObject;
         if (eternalObject != null)
         {
-          eternalFlame = eternalObject.GetComponent<PersistentDataHandler>() as PersistentDataHandler;
+          eternalFlame = eternalObject.GetComponent<PersistentDataHandler>();
         }
         if (eternalFlame == null)
         {
@@ -145,7 +145,7 @@ using str = System.String;
       {
         throw new system.Exception("LaunchController: MusicTogggleButton not set !!!");
       }
-      scorePanelText = scorePanel.GetComponent<PanelTextHandler>() as PanelTextHandler;
+      scorePanelText = scorePanel.GetComponent<PanelTextHandler>();
       if (scorePanelText == null)
       {
         throw new system.Exception("LaunchController: ScorePanelText-handler not found !!!");
@@ -155,7 +155,7 @@ using str = System.String;
     public void Start() 
     {
       // Set Panel Text of Help Panels from Locale
-      PanelTextHandler[] panelTextHandlArray = panelManagerHelp.GetComponentsInChildren<PanelTextHandler>() as PanelTextHandler[];
+      PanelTextHandler[] panelTextHandlArray = panelManagerHelp.GetComponentsInChildren<PanelTextHandler>();
       int  i = 0;
       foreach (PanelTextHandler panTxtHandler in panelTextHandlArray)
       {
@@ -307,7 +307,7 @@ using str = System.String;
     {
       litem = levelSelectList.CreateItem(levelSelectButton, level.levelName) as UIListItem;
       litem.data = level;
-      iconHandler = litem.gameObject.GetComponent<IconHandler>() as IconHandler;
+      iconHandler = litem.gameObject.GetComponent<IconHandler>();
       if (iconHandler != null) 
       {
         iconHandler.Create(level.levelInfo.externalIconName);
@@ -325,7 +325,7 @@ using str = System.String;
       for (int i = 0; i < levelSelectList.Count; i++) 
       {
         item = levelSelectList.GetItem(i) as UIListItem;
-        MultiSpriteTextHandler multiHandler = item.gameObject.GetComponent<MultiSpriteTextHandler>() as MultiSpriteTextHandler;
+        MultiSpriteTextHandler multiHandler = item.gameObject.GetComponent<MultiSpriteTextHandler>();
         if ((access & (1UL << i)) != 0) 
         {
           item.controlIsEnabled = true;
@@ -424,7 +424,7 @@ using str = System.String;
       }
       else
       {
-        PanelTextHandler warningPopupText = warningPopup.GetComponent<PanelTextHandler>() as PanelTextHandler;
+        PanelTextHandler warningPopupText = warningPopup.GetComponent<PanelTextHandler>();
         if (warningPopupText != null)
         {
           warningPopupText.headerText = Locale.WarningRestartGameHeader;
@@ -625,7 +625,7 @@ using str = System.String;
 
   public void ShowOnlineAcceptPopup(str callbackMethodName)
   {
-    PanelTextHandler warningPopupText = warningPopup.GetComponent<PanelTextHandler>() as PanelTextHandler;
+    PanelTextHandler warningPopupText = warningPopup.GetComponent<PanelTextHandler>();
     if (warningPopupText != null)
     {
       warningPopupText.headerText = Locale.WarningOnlineHeader;

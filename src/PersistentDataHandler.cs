@@ -53,11 +53,11 @@ public class PersistentDataHandler : MonoBehaviour
     {
         get
         {
-            return base.audio.clip;
+            return audio.clip;
         }
         set
         {
-            base.audio.clip = value;
+            audio.clip = value;
         }
     }
 

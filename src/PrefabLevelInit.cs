@@ -12,7 +12,7 @@ public class PrefabLevelInit : MonoBehaviour {
         RenderSettings.ambientLight = Globals.AmbientOverride;
         
 		// Disable any cameras ....
-        Camera[] allcams = base.GetComponentsInChildren<Camera>();
+        Camera[] allcams = GetComponentsInChildren<Camera>();
         foreach (Camera cam in allcams)
         {
             cam.gameObject.active = false;
@@ -21,7 +21,7 @@ public class PrefabLevelInit : MonoBehaviour {
 
         if(debugLevel == false)
         {
-            Light[] alllights = base.GetComponentsInChildren<Light>();
+            Light[] alllights = GetComponentsInChildren<Light>();
             foreach (Light l in alllights)
             {
                 l.gameObject.active = false;

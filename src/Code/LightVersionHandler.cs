@@ -36,7 +36,7 @@ public class LightVersionHandler : MonoBehaviour {
    		
 		//start the uv-animatin if set
 		if (uvAnimIntervall > 0.0f) {
-			Renderer r = this.GetComponent<Renderer>() as Renderer;
+			Renderer r = this.GetComponent<Renderer>();
 			if (r != null) {
 				materialToAnimate = r.material;
                 if(materialToAnimate != null) {

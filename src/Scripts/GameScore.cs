@@ -407,13 +407,11 @@ public class GameScore
                             string tmp = XMLParser.GetGroupAttribute(onlineXml, "scorelist", "baserank");
                             _scoresOnline.baseRank = (!string.IsNullOrEmpty(tmp)) ? int.Parse(tmp) : 1;
 
-                            string tmp1 = XMLParser.GetGroupAttribute(onlineXml, "scorelist", "playerrank");
-                            _scoresOnlinePlayerRank = (!string.IsNullOrEmpty(tmp1)) ? int.Parse(tmp1) : -1;
+                            tmp = XMLParser.GetGroupAttribute(onlineXml, "scorelist", "playerrank");
+                            _scoresOnlinePlayerRank = (!string.IsNullOrEmpty(tmp)) ? int.Parse(tmp) : -1;
 
                             _scoresOnlineValid = true;
                         }
-
-                        sonline = null;
 
                         sonline = scoreParser.ParseString(onlineXml, "topscore", "player");
 
@@ -496,8 +494,7 @@ public class GameScore
             int levelpackindex = 0;
             if (!int.TryParse(lpi, out levelpackindex)) levelpackindex = LevelPack.emptyLevelPackIndex;
 
-            ScoreList res = new ScoreList(slocal, ScoreList.StatsListLengthMax, levelpackindex, levelpackname);
-            return res;
+            return new ScoreList(slocal, ScoreList.StatsListLengthMax, levelpackindex, levelpackname);
         }
 
         ScoreList statslist = new ScoreList(ScoreList.StatsListLengthMax, localCurrent.levelPackIndex, localCurrent.levelPackName);

@@ -91,7 +91,7 @@ public static class Globals
 
     static Globals()
     {
-        ScreenCenter = new Vector3((float)(Screen.width / 2), (float)(Screen.height / 2), 0);
+        ScreenCenter = new Vector3(Screen.width / 2, Screen.height / 2, 0);
 
         if (Application.platform == RuntimePlatform.Android)
         {

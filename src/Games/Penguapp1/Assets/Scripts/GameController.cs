@@ -262,7 +262,7 @@ public class GameController : MonoBehaviour
 		
         if (camHandler == null)
         {
-            camHandler = Camera.main.GetComponent<CameraHandler>() as CameraHandler;
+            camHandler = Camera.main.GetComponent<CameraHandler>();
         }
         if (camHandler != null)
         {
@@ -304,7 +304,6 @@ public class GameController : MonoBehaviour
 
         yield return StartCoroutine(InstantiateLevel(currentPenguXLevel));
 
-        currentGameStats = null;
         currentGameStats = new GameStats(gameScore.localCurrent.totalScore);
         currentGameStats.levelName = currentPenguXLevel.levelInfo.levelName;
         currentGameStats.durationMax = currentPenguXLevel.levelInfo.levelTimeout;
@@ -677,7 +676,7 @@ public class GameController : MonoBehaviour
             gameLostPanelHandler = InstantiatePanel(gameLostPanelPrefab);
         }
 
-        PanelTextHandler pt = gameLostPanelHandler.gameObject.GetComponent<PanelTextHandler>() as PanelTextHandler;
+        PanelTextHandler pt = gameLostPanelHandler.gameObject.GetComponent<PanelTextHandler>();
         if (pt)
         {
             pt.headerText = Locale.LevelLostHeader;
@@ -715,7 +714,7 @@ public class GameController : MonoBehaviour
             gameWonPanelHandler = InstantiatePanel(gameWonPanelPrefab);
         }
 
-        ButtonDisabler bd = gameWonPanelHandler.gameObject.GetComponent<ButtonDisabler>() as ButtonDisabler;
+        ButtonDisabler bd = gameWonPanelHandler.gameObject.GetComponent<ButtonDisabler>();
         if (bd)
         {
             if (hideNextLevel)
@@ -736,7 +735,7 @@ public class GameController : MonoBehaviour
             }
         }
 
-        PanelTextHandler pt = gameWonPanelHandler.gameObject.GetComponent<PanelTextHandler>() as PanelTextHandler;
+        PanelTextHandler pt = gameWonPanelHandler.gameObject.GetComponent<PanelTextHandler>();
         if (pt && oldResult != null)
         {
             float timeBonus = currentGameStats.durationMax - currentGameStats.duration;
@@ -766,7 +765,7 @@ public class GameController : MonoBehaviour
                                                      , timeBonus, currentGameStats.durationBonusPer, currentGameStats.durationScore, currentGameStats.rescuedCount + currentGameStats.ingameCount, currentGameStats.rescuedBonusPer, currentGameStats.rescuedScore, currentGameStats.levelScore, best.levelScore, best.solveTime, levelResult.timesSolved);
         }
 
-        IconHandler ih =  gameWonPanelHandler.gameObject.GetComponent<IconHandler>() as IconHandler;
+        IconHandler ih =  gameWonPanelHandler.gameObject.GetComponent<IconHandler>();
         if (ih)
         {
         	ih.Create(gameLevels.currentLevel.levelInfo.externalIconName);
@@ -795,10 +794,9 @@ public class GameController : MonoBehaviour
             levelIntroPanelHandler = InstantiatePanel(levelIntroPanelPrefab);
         }
 
-        PanelTextHandler pt = levelIntroPanelHandler.gameObject.GetComponent<PanelTextHandler>() as PanelTextHandler;
+        PanelTextHandler pt = levelIntroPanelHandler.gameObject.GetComponent<PanelTextHandler>();
         if (pt)
         {
-            oldLevelResult = null;
             oldLevelResult = new LevelResult(gameScore.localCurrent.GetLevelResult(gameLevels.currentLevelIndex));
             if (oldLevelResult != null)
             {            
@@ -809,7 +807,7 @@ public class GameController : MonoBehaviour
             }
         }
 
-        IconHandler ih = levelIntroPanelHandler.gameObject.GetComponent<IconHandler>() as IconHandler;
+        IconHandler ih = levelIntroPanelHandler.gameObject.GetComponent<IconHandler>();
         if (ih)
         {
         	ih.Create(gameLevels.currentLevel.levelInfo.externalIconName);
@@ -837,7 +835,7 @@ public class GameController : MonoBehaviour
         {
             GameObject loadingPanel = Instantiate(loadingPanelPrefab) as GameObject;
             loadingPanel.transform.parent = ezGuiManager.transform;
-            loadingPanelHandler = loadingPanel.GetComponent<UIInteractivePanel>() as UIInteractivePanel;
+            loadingPanelHandler = loadingPanel.GetComponent<UIInteractivePanel>();
         }
         else
         {
@@ -859,7 +857,7 @@ public class GameController : MonoBehaviour
     {
         if (callingPanel && callingPanel.gameObject == loadingPanelHandler.gameObject)
         {
-            UIButton[] buttons = loadingPanelHandler.gameObject.GetComponentsInChildren<UIButton>() as UIButton[];
+            UIButton[] buttons = loadingPanelHandler.gameObject.GetComponentsInChildren<UIButton>();
             foreach (UIButton btn in buttons)
             {
                 btn.Delete();
@@ -881,13 +879,13 @@ public class GameController : MonoBehaviour
             newObj.transform.parent = ezGuiManager.transform;
 
             // set button callbacks
-            UIButton[] buttons = newObj.GetComponentsInChildren<UIButton>() as UIButton[];
+            UIButton[] buttons = newObj.GetComponentsInChildren<UIButton>();
             foreach (UIButton btn in buttons)
             {
                 btn.scriptWithMethodToInvoke = this;
             }
             // set statetogglebutton callbacks
-            UIStateToggleBtn[] stateBtns = newObj.GetComponentsInChildren<UIStateToggleBtn>() as UIStateToggleBtn[];
+            UIStateToggleBtn[] stateBtns = newObj.GetComponentsInChildren<UIStateToggleBtn>();
             foreach (UIStateToggleBtn sb in stateBtns)
             {
                 if (sb.methodToInvoke == musicOnOffCallbackName)
@@ -900,7 +898,7 @@ public class GameController : MonoBehaviour
                 }
                 sb.scriptWithMethodToInvoke = this;
             }
-            return newObj.GetComponent<UIInteractivePanel>() as UIInteractivePanel;
+            return newObj.GetComponent<UIInteractivePanel>();
         }
         return null;
     }
@@ -921,7 +919,7 @@ public class GameController : MonoBehaviour
             guiTextsVisible = true;
             panelHandler.controlIsEnabled = false;
             panelHandler.Hide();
-            UIButton[] buttons = panelHandler.gameObject.GetComponentsInChildren<UIButton>() as UIButton[];
+            UIButton[] buttons = panelHandler.gameObject.GetComponentsInChildren<UIButton>();
             foreach (UIButton btn in buttons)
             {
                 btn.Delete();
@@ -1074,7 +1072,7 @@ public class GameController : MonoBehaviour
             GameObject levelroot = GameObject.FindWithTag(Globals.LevelRootLayerTag);
             if (levelroot != null)
             {
-                TriggerListener[] listeners = levelroot.GetComponentsInChildren<TriggerListener>() as TriggerListener[];
+                TriggerListener[] listeners = levelroot.GetComponentsInChildren<TriggerListener>();
                 if (listeners != null)
                 {
                     foreach (TriggerListener listener in listeners)

@@ -192,7 +192,6 @@ public class CrowdController : MonoBehaviour {
 	
 	public GroundHandler ground {
 		set {
-			_ground = null;
 			_ground = value;
 		}
 		get {
