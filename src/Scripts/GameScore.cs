@@ -647,15 +647,15 @@ public class GameScore
             {
                 if (line.Contains(findstr))
                 {
-                    Hashtable attHash1 = scoreParser.GetAttributes(line, "player");
+                    Hashtable attributes = scoreParser.GetAttributes(line, "player");
 
                     try
                     {
-                        string[] readscores = (attHash1["scores"] as string).Split(splitter);
-                        string[] readsolved = (attHash1["solvedcount"] as string).Split(splitter);
-                        string[] readsurvivors = (attHash1["survivors"] as string).Split(splitter);
-                        string[] readspecials = (attHash1["specials"] as string).Split(splitter);
-                        string[] readtimes = (attHash1["solvetime"] as string).Split(splitter);
+                        string[] readscores = (attributes["scores"] as string).Split(splitter);
+                        string[] readsolved = (attributes["solvedcount"] as string).Split(splitter);
+                        string[] readsurvivors = (attributes["survivors"] as string).Split(splitter);
+                        string[] readspecials = (attributes["specials"] as string).Split(splitter);
+                        string[] readtimes = (attributes["solvetime"] as string).Split(splitter);
 
                         LevelResult lr;
                         for (int LRi = 0; LRi < Mathf.Min(readscores.Length, entry.levelPackResults.Count); LRi++)

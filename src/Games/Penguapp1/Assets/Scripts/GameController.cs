@@ -231,10 +231,10 @@ public class GameController : MonoBehaviour
 			eternalFlame = FindObjectOfType(typeof(PersistentDataHandler)) as PersistentDataHandler;
 			if (eternalFlame == null)
 	        {
-	            GameObject karma = Instantiate(eternalFlamePrefab, Vector3.zero, Quaternion.identity) as GameObject;
-	            if (karma != null)
+	            GameObject eternalObject = Instantiate(eternalFlamePrefab, Vector3.zero, Quaternion.identity) as GameObject;
+	            if (eternalObject != null)
 	            {
-		        	eternalFlame = karma.GetComponent<PersistentDataHandler>();
+		        	eternalFlame = eternalObject.GetComponent<PersistentDataHandler>();
 	            }
 		        if (eternalFlame == null)
                 {

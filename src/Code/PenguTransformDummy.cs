@@ -4,7 +4,7 @@ using UnityEngine;
 /// Dummy-class holding a reference to a Penguin-Prefab.
 /// </summary>
 
-public class PenguransformDummy : MonoBehaviour {
+public class PenguTransformDummy : MonoBehaviour {
     public GameObject penguPrefab;
 
 }
