@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// issue 4: the main menu's jobs, run through the example's scenes and commands
+// the main menu's jobs, run through the example's scenes and commands
 public class MenuTests
 {
 	// runs the commands one by one and returns the screen after the last
@@ -26,7 +26,7 @@ public class MenuTests
 
 	const string Unsolved = "text: [#646464]Score: | Time:\ntext: [#646464]----- | -----\n";
 
-	[Fact]	// M2
+	[Fact]
 	public void Continue_ShowsOpenedLevelsPlusNext_EmptyNameRestored_LongNameCutTo30()
 	{
 		Menu(null);
@@ -41,7 +41,7 @@ public class MenuTests
 		Assert.Equal(name.Substring(0, 30), PlayerPrefs.GetString("Name"));
 	}
 
-	[Fact]	// M3
+	[Fact]
 	public void NewGame_WarnsThenOkResetsProgressAndShowsLevels_CancelHides()
 	{
 		Menu(null);
@@ -57,7 +57,7 @@ public class MenuTests
 		Assert.Contains("levelmask=\"1\"", PlayerPrefs.GetString("LocalStats"));
 	}
 
-	[Fact]	// M4
+	[Fact]
 	public void ProfileList_PickShowsDetails_ChosenNameGoesToField()
 	{
 		Menu(null);
@@ -73,7 +73,7 @@ public class MenuTests
 		Assert.Contains("button: OnContinueGamePressed", screen);
 	}
 
-	[Fact]	// M5
+	[Fact]
 	public void HighScores_ListRanksAndSelectsPlayer_PickShowsDetails_BackReturns()
 	{
 		Menu(null);
@@ -92,7 +92,7 @@ public class MenuTests
 		Assert.Equal(0f, Launch().scoreScrollList.ScrollPosition);
 	}
 
-	[Fact]	// M7
+	[Fact]
 	public void Help_ShowsPagesFromLocale_TurnsForwardAndBack_BackReturns()
 	{
 		Menu(null);
@@ -111,7 +111,7 @@ public class MenuTests
 		Assert.Contains("text: " + headers[0] + "\n", Go("press OnHelpPressed"));
 	}
 
-	[Fact]	// M8
+	[Fact]
 	public void Music_ButtonStopsAndStartsTrack_ChoiceHoldsNextStart_AndOnPausePanel() => WithPrefsFile(file =>
 	{
 		Assert.Contains("music: MenuMusic playing", Menu(file));
@@ -133,7 +133,7 @@ public class MenuTests
 		Assert.Equal(0, PlayerPrefs.GetInt("MusicEnabled", 1));
 	});
 
-	[Fact]	// M9
+	[Fact]
 	public void LevelSelect_PicksEnabledLevelsOnly_LaunchFadesMusicAndLoadsIt()
 	{
 		Menu(null);
@@ -148,7 +148,7 @@ public class MenuTests
 		Assert.Contains("scenes: scene_GameShell, level_02", Go("wait 1"));
 	}
 
-	[Fact]	// M10
+	[Fact]
 	public void AccessAll_HiddenButtonsHandlerOpensEveryLevel()
 	{
 		Menu(null);
@@ -159,7 +159,7 @@ public class MenuTests
 		Assert.DoesNotContain("(disabled)", Host.Screen());
 	}
 
-	[Fact]	// M11
+	[Fact]
 	public void Links_OpenTheirAddresses_NothingWhenUnreachable()
 	{
 		Menu(null);
@@ -176,7 +176,7 @@ public class MenuTests
 		finally { UnityEngineInternal.Engine.log = old; }
 	}
 
-	[Fact]	// M12
+	[Fact]
 	public void MaintenanceNames_DeleteStatsOrLocalScores_LeavePenguinFriend()
 	{
 		Menu(null);
@@ -200,7 +200,7 @@ public class MenuTests
 		Assert.Contains("item 1:        2 Tux\n", Go("press OnHighScoresPressed"));
 	}
 
-	[Fact]	// M13
+	[Fact]
 	public void Language_KeptInPrefsAndReadBack_UnknownPrefixGivesFirst()
 	{
 		Host.Start(null, "scene_Launch");

@@ -10,7 +10,7 @@ using UnityEngine;
 using UnityEngineInternal;
 using Xunit;
 
-// M6 Online scores: the high scores panel's online toggle and browse button against the score server stand-in
+// Online scores: the high scores panel's online toggle and browse button against the score server stand-in
 public class OnlineTests
 {
 	static void OpenScores(string proxy)
